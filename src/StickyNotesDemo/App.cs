@@ -11,7 +11,6 @@ using System.Windows.Threading;
 using Hardcodet.Wpf.TaskbarNotification;
 
 using DesktopNotes.Utils;
-using StickyNotesDemo.Utilities;
 
 namespace StickyNotesDemo
 {

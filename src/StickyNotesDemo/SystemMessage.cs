@@ -13,7 +13,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using Windows.Graphics;
 using WinRT.Interop;
-using static App;
+using static StickyNotesDemo.App;
 using Button = System.Windows.Controls.Button;
 using Point = System.Windows.Point;
 using Window = System.Windows.Window;
