@@ -65,17 +65,16 @@ namespace StickyNotesDemo
     {
         DashboardWindow? _dashboardWindow = null;
         /// <summary>
-        /// Caches the manager's window after the first call and copies App.argsOnStartup into the
-        /// manager before it is created; later calls return the cached window even if the manager
-        /// rebuilt its own.
+        /// Copies App.argsOnStartup into the manager before its window is first created, and
+        /// returns the manager's current window, so a window the manager rebuilt is returned too.
         /// </summary>
         public DashboardWindow GetDashboardWindow()
         {
             if (_dashboardWindow == null)
             {
                 DashboardManager.argsOnStartup = argsOnStartup;
-                _dashboardWindow = DashboardManager.Singleton().GetDashBoardWindow();
             }
+            _dashboardWindow = DashboardManager.Singleton().GetDashBoardWindow();
             return _dashboardWindow;
         }
         private static Mutex? _mutex;
@@ -119,12 +118,13 @@ namespace StickyNotesDemo
 
             StartPipeServer();
 
-            // Shutdown here does not return, so loading and window creation still run after a
-            // failed requirements check.
+            // Shutdown does not end this method, so a failed requirements check returns here before
+            // loading and window creation.
             base.OnStartup(e);
             
             if (!SystemMessageDialog.VerifySystemRequirementsAndQuit()) { 
               Shutdown();
+              return;
             }
             
             _config = new App.AppConfig();

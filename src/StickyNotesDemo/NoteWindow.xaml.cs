@@ -423,8 +423,8 @@ namespace StickyNotesDemo
             {
                 taskTimer.Stop();
                 timerRunning = false;
-                // The running span is added only on stop. Closing the window uses StopTimer
-                // instead, which updates SpentMinutes and TimerStart.
+                // The running span is added only on stop, which completing the note and closing
+                // the window run too.
                 note.TimeSpent += DateTime.Now - timerStart;
                 SaveToModel();
 
@@ -542,12 +542,13 @@ namespace StickyNotesDemo
         private void ChkCompleted_Checked(object sender, RoutedEventArgs e)
         {
             note.IsCompleted = true;
+            // Completing stops a running timer as the timer button does, adding its span.
+            if (timerRunning) BtnTimer_Click(sender, e);
 
             ChkCompleted.Content = "Completed";
             SaveToModel();
 
-            // Completing pauses the display and notifies the dashboard. The task timer itself
-            // keeps ticking.
+            // Completing pauses the display and notifies the dashboard.
             Btn_SwitchToPause();
             ((App)Application.Current).GetDashboardWindow().RefreshOneItem(note);
 
@@ -601,11 +602,11 @@ namespace StickyNotesDemo
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // Closing ends any run before the final save, so the stored note is never left marked
-            // as running.
+            // Closing stops a run as the timer button does, adding its span to TimeSpent before the
+            // final save, so the stored note is never left marked as running.
             if (note.IsTimerRunning)
             {
-                StopTimer();
+                BtnTimer_Click(sender, null);
             }
             SaveToModel();
         }
@@ -961,6 +962,12 @@ namespace StickyNotesDemo
 
         private void BgImage_MouseLeftButtonClicked(object sender, MouseButtonEventArgs e)
         {
+            // A press on the attachment arms the drag out that Window_MouseLeave starts.
+            if (note.AttachmentBinaryBase64 != "")
+            {
+                _startPoint = e.GetPosition(null);
+                _isDraggingFile = true;
+            }
         }
 
         private void OpenAttachedFile_MouseDoubleClick()
@@ -1083,9 +1090,9 @@ namespace StickyNotesDemo
                 ((App)Application.Current).GetDashboardWindow().RefreshOneItem(note);
 
             }
-            else if (result == System.Windows.Forms.DialogResult.Ignore)
+            else if (result == System.Windows.Forms.DialogResult.Abort)
             {
-                // Ignore from the dialog clears the reminder and drops its timer.
+                // Abort from the dialog clears the reminder and drops its timer.
                 note.reminderTime = null;
                 note.reminder_timer?.Stop();
                 note.reminder_timer = null;

@@ -55,6 +55,7 @@ namespace StickyNotesDemo
                     this.m_selectedDateTime = DateTime.MinValue;
                     this.DialogResult = DialogResult.Abort;
                     Close();
+                    noteWindow.Note.reminder_timer?.Stop();
                     noteWindow.Note.reminder_timer = null;
                     noteWindow.Note.reminderTime = null;
                     ((App)System.Windows.Application.Current).GetDashboardWindow().RefreshOneItem(noteWindow.Note);
@@ -82,9 +83,10 @@ namespace StickyNotesDemo
                 this.m_selectedDateTime = dateTimePicker.Value;
                 this.DialogResult = DialogResult.OK;
                 // Mail-client integration runs only when the box is ticked, and before the form
-                // closes.
+                // closes, with the time just chosen.
                 if (cb_IntegrateToOutlook.Checked)
                 {
+                    noteWindow.Note.reminderTime = this.m_selectedDateTime;
                     ((App)System.Windows.Application.Current).GetDashboardWindow().IntegrateToMailClientReminders(noteWindow.Note);
                 }
                 Close();

@@ -115,8 +115,7 @@ namespace DesktopNotes.Utils
 
         public string DecryptDataWithoutBase64(string input)
         {
-            HttpUtility.UrlDecode(input);
-            return XOREncode(input, support_encryptionKey);
+            return XOREncode(HttpUtility.UrlDecode(input), support_encryptionKey);
         }
         private string ToBase64String(string inputString)
         {
