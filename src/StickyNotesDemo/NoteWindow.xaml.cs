@@ -86,6 +86,7 @@ namespace StickyNotesDemo
             UpdatePinButton();
             UpdateReminderButtonGUI();
             UpdateTimeSpentLabel(note.TimeSpent);
+            ChkCompleted.IsChecked = note.IsCompleted;
 
             isGUIInitialized = true;
         }
