@@ -183,9 +183,16 @@ namespace StickyNotesDemo
                 }
                 catch (Exception ex)
                 {
-                    // Any read, decrypt or parse failure leaves the current values untouched and
-                    // is not reported.
+                    // Any read, decrypt or parse failure leaves the current values untouched. The
+                    // file is moved aside and the failure shown, so the next save, which writes
+                    // these values, does not overwrite the stored settings.
                     var msg = ex.ToString();
+                    try
+                    {
+                        File.Move(ConfigPath, ConfigPath + ".bak", true);
+                        MessageBox.Show("Load settings: " + msg + "\n\nThe settings file is kept as " + ConfigPath + ".bak", "Failed to load - Desktop Notes");
+                    }
+                    catch { }
                 }
                 return this;
             }

@@ -244,8 +244,16 @@ namespace StickyNotesDemo
                 return notes;
 
             }
-            catch
+            catch (Exception ex)
             {
+                // A file that cannot be read is moved aside and the failure shown, so the next
+                // save, which writes only the notes it is given, does not overwrite the stored ones.
+                try
+                {
+                    File.Move(StorageFile, StorageFile + ".bak", true);
+                    System.Windows.Forms.MessageBox.Show("Load from database: " + ex.ToString() + "\n\nThe notes file is kept as " + StorageFile + ".bak", "Failed to load - Desktop Notes");
+                }
+                catch { }
                 return new List<Note>();
             }
         }
