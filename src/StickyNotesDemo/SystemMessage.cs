@@ -116,7 +116,7 @@ namespace StickyNotesDemo
 
         public void CenterWindow(Window window)
         {
-            IntPtr hWnd = WindowNative.GetWindowHandle(window);
+            IntPtr hWnd = new WindowInteropHelper(window).Handle;
             WindowId windowId = Win32Interop.GetWindowIdFromWindow(hWnd);
             AppWindow appWindow = AppWindow.GetFromWindowId(windowId);
 
@@ -125,9 +125,9 @@ namespace StickyNotesDemo
 
             // Centers within the work area of the display holding the window, falling back to the
             // primary display. For example, a width of 1920 and a window 800 wide give left = 560.
-            // The position is relative to the work area origin.
-            var left = (displayArea.WorkArea.Width - appWindow.Size.Width) / 2;
-            var top = (displayArea.WorkArea.Height - appWindow.Size.Height) / 2;
+            // Move takes screen coordinates, so the work area's origin is added.
+            var left = displayArea.WorkArea.X + (displayArea.WorkArea.Width - appWindow.Size.Width) / 2;
+            var top = displayArea.WorkArea.Y + (displayArea.WorkArea.Height - appWindow.Size.Height) / 2;
 
             appWindow.Move(new PointInt32(left, top));
         }
