@@ -989,8 +989,6 @@ namespace StickyNotesDemo
                 // attachment name shares one path.
                 File.WriteAllBytes(tempFile, fileBytes);
 
-                var sizeInBytes = new FileInfo(tempFile).Length;
-
 
                 // Start the default application with the file and wait for it to exit
                 var process = Process.Start(new ProcessStartInfo
@@ -1015,14 +1013,14 @@ namespace StickyNotesDemo
                 {
                     try
                     { 
-                        // Only a change in file length counts as an edit. A same-size change is
-                        // not written back, and the temp file is deleted either way.
-                        long sizeInBytes2 = new FileInfo(tempFile).Length;
-                        if (sizeInBytes != sizeInBytes2)
+                        // Any change to the file's bytes counts as an edit, whatever its length,
+                        // and the temp file is deleted either way. This runs on a worker thread,
+                        // so the save, which reads the window's controls, runs on the window's.
+                        var fileBytes2 = File.ReadAllBytes(tempFile);
+                        if (!fileBytes2.SequenceEqual(fileBytes))
                         {
-                            var fileBytes2 = File.ReadAllBytes(tempFile);
                             note.AttachmentBinaryBase64 = Convert.ToBase64String(fileBytes2);
-                            SaveToModel();
+                            Dispatcher.Invoke(SaveToModel);
                         }
                             
 
@@ -1054,6 +1052,9 @@ namespace StickyNotesDemo
                         }
                         catch
                         {
+                            // The other task may have deleted the file already, and then there is
+                            // nothing left to wait for.
+                            if (!File.Exists(tempFile)) break;
                             await Task.Delay(2000);
                         }
                     }
