@@ -868,12 +868,13 @@ namespace StickyNotesDemo
                     var config = ((App)Application.Current).GetConfig();
 
 
-                    // EndsWith is case-sensitive, so ".PNG" or ".JPG" is not treated as an image
-                    // and falls through to the other checks.
-                    bool isImageFile = filePath.EndsWith(".png") || filePath.EndsWith(".jpg") || filePath.EndsWith(".jpeg") || filePath.EndsWith(".ico") || filePath.EndsWith(".bmp");
-                    bool isDocumentFile = filePath.EndsWith(".txt") || filePath.EndsWith(".doc") || filePath.EndsWith(".pdf") || filePath.EndsWith(".docx") || filePath.EndsWith(".pptx") || filePath.EndsWith(".xlsx");
-                    bool isMusicFle = filePath.EndsWith(".mp3") || filePath.EndsWith(".wav") || filePath.EndsWith(".ogg") || filePath.EndsWith(".flac");
-                    bool isVideoFle = filePath.EndsWith(".mp4") || filePath.EndsWith(".avi") || filePath.EndsWith(".mkv") || filePath.EndsWith(".mov");
+                    // The extension is compared in lower case, so ".PNG" or ".JPG" is treated as an
+                    // image too.
+                    string lowerCasePath = filePath.ToLowerInvariant();
+                    bool isImageFile = lowerCasePath.EndsWith(".png") || lowerCasePath.EndsWith(".jpg") || lowerCasePath.EndsWith(".jpeg") || lowerCasePath.EndsWith(".ico") || lowerCasePath.EndsWith(".bmp");
+                    bool isDocumentFile = lowerCasePath.EndsWith(".txt") || lowerCasePath.EndsWith(".doc") || lowerCasePath.EndsWith(".pdf") || lowerCasePath.EndsWith(".docx") || lowerCasePath.EndsWith(".pptx") || lowerCasePath.EndsWith(".xlsx");
+                    bool isMusicFle = lowerCasePath.EndsWith(".mp3") || lowerCasePath.EndsWith(".wav") || lowerCasePath.EndsWith(".ogg") || lowerCasePath.EndsWith(".flac");
+                    bool isVideoFle = lowerCasePath.EndsWith(".mp4") || lowerCasePath.EndsWith(".avi") || lowerCasePath.EndsWith(".mkv") || lowerCasePath.EndsWith(".mov");
 
 
                     // Non-image files are refused here only when every non-image option is off.
@@ -904,9 +905,9 @@ namespace StickyNotesDemo
                     }
 
 
-                    // Music and documents pass here even without the any-files option. Video is
-                    // accepted only with the any-files option.
-                    if (config.isAllowDragAndDropAnyFiles == false && !(isDocumentFile || isMusicFle))
+                    // Without the any-files option, documents and music pass here only when their
+                    // own option is on. Video is accepted only with the any-files option.
+                    if (config.isAllowDragAndDropAnyFiles == false && !(isDocumentFile && config.isAllowDragAndDropDocuments || isMusicFle && config.isAllowDragAndDropMusic))
                     {
                         MessageBox.Show("The selected file type is not attachable. You may modify the allowed file types in the application settings.", "Desktop Notes");
                         settingsDialog = new SettingsDialog();
