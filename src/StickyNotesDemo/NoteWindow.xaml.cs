@@ -498,11 +498,13 @@ namespace StickyNotesDemo
         private void UpdateTimeSpentLabel(TimeSpan spent)
         {
             // Minutes are rounded up for display, so any positive time shows at least 1m. For
-            // example, 30 s shows "1m" and 2 min 10 s shows "3m". Zero shows "0m".
-            int adjustedMinutes = spent.TotalSeconds > 0 ? spent.Minutes + 1 : 0;
+            // example, 30 s shows "1m", 2 min 10 s shows "3m" and 2 min shows "2m". Zero shows
+            // "0m". The hours count whole days too, so 25 h shows "25h : 0m".
+            int totalMinutes = spent.TotalSeconds > 0 ? (int)Math.Ceiling(spent.TotalMinutes) : 0;
+            int adjustedMinutes = totalMinutes % 60;
 
-            if (spent.Hours > 0)
-                LblTimeSpent.Text = $"{spent.Hours}h : {adjustedMinutes}m";
+            if (totalMinutes >= 60)
+                LblTimeSpent.Text = $"{totalMinutes / 60}h : {adjustedMinutes}m";
             else
                 LblTimeSpent.Text = $"{adjustedMinutes}m";
         }
