@@ -213,7 +213,6 @@ namespace StickyNotesDemo
                     byte[] buffer;
                     if (HardwareUserKey.HardwareEncryptionTestPassed())
                     {
-                        jsonStr.ToString();
                         string base64output = HardwareUserKey.EncryptUserData(jsonStr);
                         // EncryptUserData returns empty on failure, which decodes to zero bytes
                         // and writes an empty file.
@@ -296,12 +295,12 @@ namespace StickyNotesDemo
 
                 private static string Decrypt(byte[] encrypted)
                 {
-                    byte[] decrtypted = ProtectedData.Unprotect(
+                    byte[] decrypted = ProtectedData.Unprotect(
                         encrypted,
                         null,
                         DataProtectionScope.CurrentUser
                     );
-                    return Encoding.UTF8.GetString(decrtypted);
+                    return Encoding.UTF8.GetString(decrypted);
                 }
 
                 /// <summary>
@@ -312,8 +311,8 @@ namespace StickyNotesDemo
                 {
                     string src = "text123";
                     string base64output = Convert.ToBase64String(HardwareUserKey.Encrypt(src));
-                    string decrtypted = Decrypt(Convert.FromBase64String(base64output));
-                    return (src == decrtypted);
+                    string decrypted = Decrypt(Convert.FromBase64String(base64output));
+                    return (src == decrypted);
                 }
 
                 public static string EncryptUserData(string data)
