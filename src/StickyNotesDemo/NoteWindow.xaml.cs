@@ -43,7 +43,7 @@ namespace StickyNotesDemo
         #endregion
 
 
-        #region Utility besic functions
+        #region Utility basic functions
 
         public NoteWindow(Note note)
         {
@@ -166,16 +166,16 @@ namespace StickyNotesDemo
 
         private void CreateAttachmentContextMenu()
         {
-            var contexMenu = new ContextMenu();
-            BgImage.ContextMenu = contexMenu;
+            var contextMenu = new ContextMenu();
+            BgImage.ContextMenu = contextMenu;
 
 
             var saveItem = new MenuItem { Header = "Save File" };
 
             var deleteItem = new MenuItem { Header = "Delete" };
 
-            contexMenu.Items.Add(saveItem);
-            contexMenu.Items.Add(deleteItem);
+            contextMenu.Items.Add(saveItem);
+            contextMenu.Items.Add(deleteItem);
 
             saveItem.Click += (s, e) =>
             {
@@ -265,7 +265,6 @@ namespace StickyNotesDemo
         {
             if (isMovingWindow && e.LeftButton == MouseButtonState.Pressed )
             {
-                Point cur = e.GetPosition(null);
                 try
                 {
                     DragMove();
@@ -875,8 +874,8 @@ namespace StickyNotesDemo
                     string lowerCasePath = filePath.ToLowerInvariant();
                     bool isImageFile = lowerCasePath.EndsWith(".png") || lowerCasePath.EndsWith(".jpg") || lowerCasePath.EndsWith(".jpeg") || lowerCasePath.EndsWith(".ico") || lowerCasePath.EndsWith(".bmp");
                     bool isDocumentFile = lowerCasePath.EndsWith(".txt") || lowerCasePath.EndsWith(".doc") || lowerCasePath.EndsWith(".pdf") || lowerCasePath.EndsWith(".docx") || lowerCasePath.EndsWith(".pptx") || lowerCasePath.EndsWith(".xlsx");
-                    bool isMusicFle = lowerCasePath.EndsWith(".mp3") || lowerCasePath.EndsWith(".wav") || lowerCasePath.EndsWith(".ogg") || lowerCasePath.EndsWith(".flac");
-                    bool isVideoFle = lowerCasePath.EndsWith(".mp4") || lowerCasePath.EndsWith(".avi") || lowerCasePath.EndsWith(".mkv") || lowerCasePath.EndsWith(".mov");
+                    bool isMusicFile = lowerCasePath.EndsWith(".mp3") || lowerCasePath.EndsWith(".wav") || lowerCasePath.EndsWith(".ogg") || lowerCasePath.EndsWith(".flac");
+                    bool isVideoFile = lowerCasePath.EndsWith(".mp4") || lowerCasePath.EndsWith(".avi") || lowerCasePath.EndsWith(".mkv") || lowerCasePath.EndsWith(".mov");
 
 
                     // Non-image files are refused here only when every non-image option is off.
@@ -899,7 +898,7 @@ namespace StickyNotesDemo
 
                         // The attachment stores a copy re-encoded under 1 MB rather than the
                         // original bytes, while ImageBase64 holds the small 80x80 preview.
-                        note.AttachmentBinaryBase64 = ImageToBase64(FileHelper.ResizeToLessThen1MB(filePath, 0.8));
+                        note.AttachmentBinaryBase64 = ImageToBase64(FileHelper.ResizeToLessThan1MB(filePath, 0.8));
                         note.AttachmentFileName = Path.GetFileName(filePath);
 
                         CreateAttachmentContextMenu();
@@ -909,7 +908,7 @@ namespace StickyNotesDemo
 
                     // Without the any-files option, documents and music pass here only when their
                     // own option is on. Video is accepted only with the any-files option.
-                    if (config.isAllowDragAndDropAnyFiles == false && !(isDocumentFile && config.isAllowDragAndDropDocuments || isMusicFle && config.isAllowDragAndDropMusic))
+                    if (config.isAllowDragAndDropAnyFiles == false && !(isDocumentFile && config.isAllowDragAndDropDocuments || isMusicFile && config.isAllowDragAndDropMusic))
                     {
                         MessageBox.Show("The selected file type is not attachable. You may modify the allowed file types in the application settings.", "Desktop Notes");
                         settingsDialog = new SettingsDialog();
@@ -1006,13 +1005,13 @@ namespace StickyNotesDemo
                     Task.Run(() =>
                     {
                         process.WaitForExit();
-                        Task.Run(ProcessEditDecission);
+                        Task.Run(ProcessEditDecision);
                     });
 
 
                Task.Run(EditFileFetcher);
 
-                async Task ProcessEditDecission()
+                async Task ProcessEditDecision()
                 {
                     try
                     { 
@@ -1035,7 +1034,7 @@ namespace StickyNotesDemo
 
                 }
 
-                // This runs alongside ProcessEditDecission. Whichever deletes the temp file first
+                // This runs alongside ProcessEditDecision. Whichever deletes the temp file first
                 // wins, and the other one's failure is swallowed.
                 async Task EditFileFetcher()
                 {
@@ -1196,7 +1195,6 @@ namespace StickyNotesDemo
         private int _lastSearchIndex = 0;
         public void FindText(string search)
         {
-            string text = TxtContent.Text;
             if (string.IsNullOrEmpty(search)) return;
 
             // The search continues after the last match. When nothing more is found, the index

@@ -16,7 +16,7 @@ namespace DesktopNotes.Utils
             {
                 return defaultIcon;
             }
-            defaultIcon = ResizeToLessThen1MB(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "Attachments", "attachment_icon.png"), 0.25);
+            defaultIcon = ResizeToLessThan1MB(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "Attachments", "attachment_icon.png"), 0.25);
             return defaultIcon;
         }
         public static System.Windows.Size GetImageSize(string filePath)
@@ -30,7 +30,7 @@ namespace DesktopNotes.Utils
             return new System.Windows.Size(image.PixelWidth, image.PixelHeight);
         }
 
-        public static BitmapImage ResizeToLessThen1MB(string file, double compression_proportion = 0.8)
+        public static BitmapImage ResizeToLessThan1MB(string file, double compression_proportion = 0.8)
         {
             var sizes = GetImageSize(file);
             double old_width = sizes.Width;
@@ -44,7 +44,7 @@ namespace DesktopNotes.Utils
                 // 計算新的寬度
                 int newWidth = (int)(old_width * widthRatio);
                 int newHeight = (int)(old_height * widthRatio);
-                return LoadResizedImage(file, newWidth, newHeight); ;
+                return LoadResizedImage(file, newWidth, newHeight);
             }
 
             return new BitmapImage(new Uri(file));
