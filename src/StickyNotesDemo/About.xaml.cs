@@ -312,8 +312,7 @@ public partial class About : Window
     {
         InitializeComponent();
         Topmost = true;
-        var app = (Application.Current as App);
-        _config = app.GetConfig();
+        _config = ((App)Application.Current).GetConfig();
 
     }
 

@@ -18,8 +18,7 @@ namespace StickyNotesDemo
         public PasswordDialog()
         {
             InitializeComponent();
-            App app = (App)App.Current;
-            _config = app.GetConfig();
+            _config = ((App)Application.Current).GetConfig();
             // The first run decides whether the entry creates the admin password or checks it.
             if (_config.IsFirstRun())
                 Title = "Set Admin Password - " + AppInfo.ApplicationName;

@@ -16,9 +16,7 @@ namespace StickyNotesDemo
         public SettingsDialog()
         {
             InitializeComponent();
-            App root = (App)Application.Current;
-
-            _config = root.GetConfig();
+            _config = ((App)Application.Current).GetConfig();
             UpdateLabelActivate();
         }
 

@@ -135,8 +135,7 @@ namespace StickyNotesDemo
         {
             InitializeComponent();
             Topmost = true;
-            App app = (App)(System.Windows.Application.Current);
-            _config = app.GetConfig();
+            _config = ((App)Application.Current).GetConfig();
         }
 
         public static bool VerifyActivationCompleted(string featureName, Window? parent)

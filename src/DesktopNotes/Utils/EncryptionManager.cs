@@ -109,8 +109,7 @@ namespace DesktopNotes.Utils
         }
         public string EncryptDataWithoutBase64(string input)
         {
-            string pre_encrypt = XOREncode(input, support_encryptionKey);
-            return pre_encrypt;
+            return XOREncode(input, support_encryptionKey);
         }
 
         public string DecryptDataWithoutBase64(string input)
